@@ -1,0 +1,26 @@
+namespace DatabaseRepair
+{
+    /// <summary>
+    /// One result row of CHECK TABLE or REPAIR TABLE, one property per returned column.
+    /// </summary>
+    public class DatabaseAnswer
+    {
+        public string Table { get; set; }
+        public string Operation { get; set; }
+        public string MessageType { get; set; }
+        public string Message { get; set; }
+
+        public override string ToString()
+        {
+            return Table + " " + Operation + " " + MessageType + " " + Message;
+        }
+
+        //einer der wenigen Fälle bei dem ein Toolstring anders aussehen darf als der der Datenbank :)
+        public string ToCsv()
+        {
+            // Fields are not quoted, so a message that contains a comma spills into extra CSV
+            // columns.
+            return Table + ", " + Operation + ", " + MessageType + ", " + Message;
+        }
+    }
+}

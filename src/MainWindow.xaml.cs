@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+
+namespace DatabaseRepair
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        private async void Button_OnClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var checker = await DbConnector.CheckTables();
+                // The continuation after await already runs on the UI thread, so Invoke here runs
+                // the loop synchronously on that thread; results are appended, so the list keeps
+                // earlier runs.
+                CheckBox.Dispatcher.Invoke((Action)(() =>
+                {
+                    foreach (var o in checker)
+                    {
+                        CheckBox.Items.Add(o.ToString());
+                    }
+                }));
+            }
+            catch (Exception)
+            {
+                // Any exception lands here, including query errors, so this message also appears
+                // when the server is running.
+                MessageBox.Show("Verbindung fehlgeschlagen, Datenbank nicht gestartet");
+            }
+        }
+
+        private async void RepairButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var checker = await DbConnector.RepairTables();
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+                RepairBox.Dispatcher.Invoke((Action)(() =>
+                {
+                    // The date parts are not zero-padded, so 1 Feb 2024 10:05:03.007 gives
+                    // 122024_10537.csv and different times can produce the same name; append mode
+                    // then adds a second header to that file.
+                    using (StreamWriter sw = new StreamWriter(path + "\\DatabaseRepair" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Year.ToString() + "_" + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString() + ".csv", true))
+                    {
+                        // The header is written even when no result rows came back.
+                        sw.WriteLine("Table, Operation, MessageType, MessageText");
+                        foreach (var o in checker)
+                        {
+                            RepairBox.Items.Add(o.ToString());
+                            sw.WriteLine(o.ToCsv());
+                        }
+                    }
+                }));
+                
+                
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Verbindung fehlgeschlagen, Datenbank nicht gestartet");
+            }
+        }
+    }
+}
