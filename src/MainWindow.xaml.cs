@@ -48,10 +48,7 @@ namespace DatabaseRepair
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 RepairBox.Dispatcher.Invoke((Action)(() =>
                 {
-                    // The date parts are not zero-padded, so 1 Feb 2024 10:05:03.007 gives
-                    // 122024_10537.csv and different times can produce the same name; append mode
-                    // then adds a second header to that file.
-                    using (StreamWriter sw = new StreamWriter(path + "\\DatabaseRepair" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Year.ToString() + "_" + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString() + ".csv", true))
+                    using (StreamWriter sw = new StreamWriter(path + "\\DatabaseRepair" + DateTime.Now.ToString("ddMMyyyy_HHmmssfff") + ".csv", true))
                     {
                         // The header is written even when no result rows came back.
                         sw.WriteLine("Table, Operation, MessageType, MessageText");
