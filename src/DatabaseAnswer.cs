@@ -18,8 +18,12 @@ namespace DatabaseRepair
         //einer der wenigen Fälle bei dem ein Toolstring anders aussehen darf als der der Datenbank :)
         public string ToCsv()
         {
-            // Fields are not quoted, so a message that contains a comma spills into extra CSV
-            // columns.
+            // A message with a comma, quote or line break is quoted, the quote right after the comma.
+            if (Message != null && Message.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return Table + ", " + Operation + ", " + MessageType + ",\"" + Message.Replace("\"", "\"\"") + "\"";
+            }
+
             return Table + ", " + Operation + ", " + MessageType + ", " + Message;
         }
     }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using MySqlConnector;
 
 namespace DatabaseRepair
 {
@@ -32,11 +33,13 @@ namespace DatabaseRepair
                     }
                 }));
             }
-            catch (Exception)
+            catch (MySqlException ex) when (ex.ErrorCode == MySqlErrorCode.UnableToConnectToHost)
             {
-                // Any exception lands here, including query errors, so this message also appears
-                // when the server is running.
                 MessageBox.Show("Verbindung fehlgeschlagen, Datenbank nicht gestartet");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -62,9 +65,13 @@ namespace DatabaseRepair
                 
                 
             }
-            catch (Exception)
+            catch (MySqlException ex) when (ex.ErrorCode == MySqlErrorCode.UnableToConnectToHost)
             {
                 MessageBox.Show("Verbindung fehlgeschlagen, Datenbank nicht gestartet");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
             }
         }
     }
