@@ -19,12 +19,10 @@ namespace DatabaseRepair
         public string ToCsv()
         {
             // A message with a comma, quote or line break is quoted, the quote right after the comma.
-            if (Message != null && Message.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
-            {
-                return Table + ", " + Operation + ", " + MessageType + ",\"" + Message.Replace("\"", "\"\"") + "\"";
-            }
-
-            return Table + ", " + Operation + ", " + MessageType + ", " + Message;
+            var message = Message != null && Message.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0
+                ? "\"" + Message.Replace("\"", "\"\"") + "\""
+                : " " + Message;
+            return Table + ", " + Operation + ", " + MessageType + "," + message;
         }
     }
 }
