@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -126,7 +127,7 @@ namespace DatabaseRepair
         /// Expects the four result columns Table, Op, Msg_type and Msg_text that CHECK TABLE and
         /// REPAIR TABLE return; a missing column makes GetOrdinal throw.
         /// </summary>
-        public static DatabaseAnswer ParseAnswer(global::System.Data.Common.DbDataReader reader)
+        public static DatabaseAnswer ParseAnswer(DbDataReader reader)
         {
             return new DatabaseAnswer
             {
