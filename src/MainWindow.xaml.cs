@@ -25,13 +25,13 @@ namespace DatabaseRepair
                 // The continuation after await already runs on the UI thread, so Invoke here runs
                 // the loop synchronously on that thread; results are appended, so the list keeps
                 // earlier runs.
-                CheckBox.Dispatcher.Invoke((Action)(() =>
+                CheckBox.Dispatcher.Invoke(() =>
                 {
                     foreach (var o in checker)
                     {
                         CheckBox.Items.Add(o.ToString());
                     }
-                }));
+                });
             }
             catch (MySqlException ex) when (ex.ErrorCode == MySqlErrorCode.UnableToConnectToHost)
             {
@@ -49,7 +49,7 @@ namespace DatabaseRepair
             {
                 var checker = await DbConnector.RepairTables();
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
-                RepairBox.Dispatcher.Invoke((Action)(() =>
+                RepairBox.Dispatcher.Invoke(() =>
                 {
                     using (StreamWriter sw = new StreamWriter(path + "\\DatabaseRepair" + DateTime.Now.ToString("ddMMyyyy_HHmmssfff") + ".csv", true))
                     {
@@ -61,7 +61,7 @@ namespace DatabaseRepair
                             sw.WriteLine(o.ToCsv());
                         }
                     }
-                }));
+                });
                 
                 
             }
