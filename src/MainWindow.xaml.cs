@@ -21,15 +21,15 @@ namespace DatabaseRepair
         {
             try
             {
-                var checker = await DbConnector.CheckTables();
+                var answers = await DbConnector.CheckTables();
                 // The continuation after await already runs on the UI thread, so Invoke here runs
                 // the loop synchronously on that thread; results are appended, so the list keeps
                 // earlier runs.
                 CheckBox.Dispatcher.Invoke(() =>
                 {
-                    foreach (var o in checker)
+                    foreach (var answer in answers)
                     {
-                        CheckBox.Items.Add(o.ToString());
+                        CheckBox.Items.Add(answer.ToString());
                     }
                 });
             }
@@ -47,7 +47,7 @@ namespace DatabaseRepair
         {
             try
             {
-                var checker = await DbConnector.RepairTables();
+                var answers = await DbConnector.RepairTables();
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 RepairBox.Dispatcher.Invoke(() =>
                 {
@@ -55,10 +55,10 @@ namespace DatabaseRepair
                     {
                         // The header is written even when no result rows came back.
                         sw.WriteLine("Table, Operation, MessageType, MessageText");
-                        foreach (var o in checker)
+                        foreach (var answer in answers)
                         {
-                            RepairBox.Items.Add(o.ToString());
-                            sw.WriteLine(o.ToCsv());
+                            RepairBox.Items.Add(answer.ToString());
+                            sw.WriteLine(answer.ToCsv());
                         }
                     }
                 });
